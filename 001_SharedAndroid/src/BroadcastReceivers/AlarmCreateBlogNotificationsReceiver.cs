@@ -5,7 +5,6 @@ using Android.Widget;
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
-using Shared.customeEventArgs;
 using Shared.Interfaces;
 using Shared.Models;
 using Shared.Notifications.DWorldNotifications.BlogNews;

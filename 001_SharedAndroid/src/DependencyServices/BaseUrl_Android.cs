@@ -1,6 +1,7 @@
 using Shared.Interfaces;
 using Shared.Models;
 
+[assembly: Xamarin.Forms.Dependency(typeof(SharedAndroid.DependencyServices.BaseUrl_Android))]
 namespace SharedAndroid.DependencyServices
 {
     public class BaseUrl_Android : IBaseUrl

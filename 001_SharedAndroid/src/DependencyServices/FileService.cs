@@ -3,6 +3,7 @@ using Android.Graphics;
 using Shared.Interfaces;
 using Shared.Models;
 
+[assembly: Xamarin.Forms.Dependency(typeof(SharedAndroid.DependencyServices.FileService))]
 namespace SharedAndroid.DependencyServices
 {
     public class FileService : IFileService

@@ -3,6 +3,7 @@ using Android.Graphics;
 using Shared.Interfaces;
 using Shared.Models;
 
+[assembly: Xamarin.Forms.Dependency(typeof(SharedAndroid.DependencyServices.MediaService))]
 namespace SharedAndroid.DependencyServices
 {
     public class MediaService : IMediaService

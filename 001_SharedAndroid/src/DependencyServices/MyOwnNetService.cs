@@ -2,6 +2,7 @@ using System.Net.Http;
 using Shared.Interfaces;
 using Xamarin.Android.Net;
 
+[assembly: Xamarin.Forms.Dependency(typeof(SharedAndroid.DependencyServices.MyOwnNetService))]
 namespace SharedAndroid.DependencyServices
 {
     public class MyOwnNetService : IMyOwnNetService

@@ -5,6 +5,7 @@ using Android.Views;
 using Plugin.CurrentActivity;
 using Shared.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(SharedAndroid.DependencyServices.ScreenshotService))]
 namespace SharedAndroid.DependencyServices
 {
     public class ScreenshotService : IScreenshotService

@@ -17,7 +17,7 @@ using Shared;
 using Shared.Interfaces;
 using Shared.Models;
 using Shared.Notifications;
-using Shared.Notifications.ValteLorNotifications.BlogNews;
+using Shared.Notifications.DWorldNotifications.BlogNews;
 using Shared.Services;
 using SharedAndroid.BroadcastReceivers;
 using SharedAndroid.Services;
@@ -25,6 +25,7 @@ using Xamarin.Forms.Platform.Android;
 using Application = Android.App.Application;
 using Task = System.Threading.Tasks.Task;
 
+[assembly: Xamarin.Forms.Dependency(typeof(SharedAndroid.Helpers.NotificationHelper))]
 namespace SharedAndroid.Helpers
 {
 

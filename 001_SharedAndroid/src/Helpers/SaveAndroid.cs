@@ -13,6 +13,7 @@ using Shared.Models;
 using Xamarin.Forms.Platform.Android;
 using Path = System.IO.Path;
 
+[assembly: Xamarin.Forms.Dependency(typeof(SharedAndroid.Helpers.SaveAndroid))]
 namespace SharedAndroid.Helpers
 {
     public class SaveAndroid : ISave

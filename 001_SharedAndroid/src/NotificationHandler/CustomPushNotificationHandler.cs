@@ -8,7 +8,7 @@ using AndroidX.Core.App;
 using Plugin.FirebasePushNotification;
 using Shared.Interfaces;
 using Shared.Models;
-using Shared.Notifications.ValteLorNotifications.BlogNews;
+using Shared.Notifications.DWorldNotifications.BlogNews;
 using Shared.Services;
 using Resource = SharedAndroid.Resource;
 

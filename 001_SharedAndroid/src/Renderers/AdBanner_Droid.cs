@@ -16,6 +16,7 @@ using Exception = System.Exception;
 using Microsoft.AppCenter.Analytics;
 using System.Collections.Generic;
 
+[assembly: ExportRenderer(typeof(AdBanner), typeof(SharedAndroid.Renderers.AdBanner_Droid))]
 namespace SharedAndroid.Renderers
 {
     public class AdBanner_Droid : ViewRenderer

@@ -44,22 +44,22 @@ namespace SharedAndroid.Renderers
                 // the standard Banner size.
                 switch ((Element as Shared.CustomControls.AdBannerTrivia).AdBannerSize)
                 {
-                    case Shared.Enums.AdBannerSizesEnum.Banner:
+                    case Shared.Enums.AdBannerSizesEnum.AdSize_Banner:
                         adView.AdSize = AdSize.Banner;
                         break;
-                    case Shared.Enums.AdBannerSizesEnum.LargeBanner:
+                    case Shared.Enums.AdBannerSizesEnum.AdSize_LargeBanner:
                         adView.AdSize = AdSize.LargeBanner;
                         break;
-                    case Shared.Enums.AdBannerSizesEnum.MediumRectangle:
+                    case Shared.Enums.AdBannerSizesEnum.AdSize_MediumRectangle:
                         adView.AdSize = AdSize.MediumRectangle;
                         break;
-                    case Shared.Enums.AdBannerSizesEnum.FullBanner:
+                    case Shared.Enums.AdBannerSizesEnum.AdSize_FullBanner:
                         adView.AdSize = AdSize.FullBanner;
                         break;
-                    case Shared.Enums.AdBannerSizesEnum.Leaderboard:
+                    case Shared.Enums.AdBannerSizesEnum.AdSize_Leaderboard:
                         adView.AdSize = AdSize.Leaderboard;
                         break;
-                    case Shared.Enums.AdBannerSizesEnum.SmartBanner:
+                    case Shared.Enums.AdBannerSizesEnum.AdSize_SmartBanner:
                         adView.AdSize = AdSize.SmartBanner;
                         break;
                     default:

@@ -7,12 +7,14 @@ using Java.Lang;
 using Android.Content;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using Application = Android.App.Application;
 using Shared.Enums;
 using System;
 using Microsoft.AppCenter.Analytics;
 using System.Collections.Generic;
 using Microsoft.AppCenter.Crashes;
 
+[assembly: Xamarin.Forms.Dependency(typeof(SharedAndroid.Renderers.InterstitialAdRenderer))]
 namespace SharedAndroid.Renderers
 {
     /// <summary>

@@ -5,6 +5,7 @@ using Android.Gms.Ads;
 using Android.Gms.Ads.Reward;
 using Shared.Enums;
 using Xamarin.Forms;
+using Application = Android.App.Application;
 
 namespace SharedAndroid.Renderers
 {

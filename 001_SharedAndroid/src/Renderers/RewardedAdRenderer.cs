@@ -7,11 +7,13 @@ using Java.Lang;
 using Android.Content;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using Application = Android.App.Application;
 using Shared.Enums;
 using Microsoft.AppCenter.Analytics;
 using System.Collections.Generic;
 using Microsoft.AppCenter.Crashes;
 
+[assembly: Xamarin.Forms.Dependency(typeof(SharedAndroid.Renderers.RewardedAdRenderer))]
 namespace SharedAndroid.Renderers
 {
     /// <summary>

@@ -4,6 +4,7 @@ using Shared.Interfaces;
 using Shared.Models;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(SharedAndroid.Renderers.XamarinEssentialsShare))]
 namespace SharedAndroid.Renderers
 {
     /// <summary>

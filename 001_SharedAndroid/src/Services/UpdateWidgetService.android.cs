@@ -27,6 +27,7 @@ using SharedAndroid.Services;
 using SharedAndroid.DependencyServices;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(SharedAndroid.Services.UpdateWidgetServiceAndroid))]
 namespace SharedAndroid.Services
 {
     /// <summary>

@@ -1,0 +1,8 @@
+namespace Shared.Enums
+{
+    public enum AdBannerTypeEnum
+    {
+        Standard,
+        InAppTrivia
+    }
+}

@@ -1,0 +1,11 @@
+namespace Shared.Enums
+{
+    public enum AdRewardedTypeEnum
+    {
+        Standard,
+        InterstitialAd,
+        StandardInAppTrivia,
+        FreeCoinsInAppTrivia,
+        InterstitialAdInAppTrivia
+    }
+}

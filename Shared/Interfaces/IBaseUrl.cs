@@ -1,0 +1,7 @@
+namespace Shared.Interfaces
+{
+    public interface IBaseUrl
+    {
+        string Get();
+    }
+}

@@ -1,0 +1,9 @@
+using System.Net.Http;
+
+namespace Shared.Interfaces
+{
+    public interface IMyOwnNetService
+    {
+        HttpClientHandler GetHttpClientHandler();
+    }
+}

@@ -1,0 +1,12 @@
+using System.Threading.Tasks;
+using Shared.Enums;
+
+namespace Shared.Interfaces
+{
+    public interface IRewardedAd
+    {
+        void InitializeRewardVideo(AdRewardedTypeEnum adType);
+        bool IsLoaded { get; }
+        Task<bool> StartRewardedVideoAd();
+    }
+}
