@@ -121,36 +121,17 @@ namespace Xamarin.Essentials
         public static DisplayInfo MainDisplayInfo => new DisplayInfo(1080, 1920, 2.625);
     }
 
-    public struct DevicePlatform : IEquatable<DevicePlatform>
+    /// <summary>One instance per platform, so == compares them.</summary>
+    public sealed class DevicePlatform
     {
-        readonly string name;
-        DevicePlatform(string name) { this.name = name; }
-
-        public static DevicePlatform Android { get; } = new DevicePlatform("Android");
-        public static DevicePlatform iOS { get; } = new DevicePlatform("iOS");
-
-        public bool Equals(DevicePlatform other) => other.name == name;
-        public override bool Equals(object obj) => obj is DevicePlatform other && Equals(other);
-        public override int GetHashCode() => name?.GetHashCode() ?? 0;
-        public static bool operator ==(DevicePlatform left, DevicePlatform right) => left.Equals(right);
-        public static bool operator !=(DevicePlatform left, DevicePlatform right) => !left.Equals(right);
-        public override string ToString() => name;
+        public static DevicePlatform Android { get; } = new DevicePlatform();
+        public static DevicePlatform iOS { get; } = new DevicePlatform();
     }
 
-    public struct DeviceIdiom : IEquatable<DeviceIdiom>
+    public sealed class DeviceIdiom
     {
-        readonly string name;
-        DeviceIdiom(string name) { this.name = name; }
-
-        public static DeviceIdiom Phone { get; } = new DeviceIdiom("Phone");
-        public static DeviceIdiom Tablet { get; } = new DeviceIdiom("Tablet");
-
-        public bool Equals(DeviceIdiom other) => other.name == name;
-        public override bool Equals(object obj) => obj is DeviceIdiom other && Equals(other);
-        public override int GetHashCode() => name?.GetHashCode() ?? 0;
-        public static bool operator ==(DeviceIdiom left, DeviceIdiom right) => left.Equals(right);
-        public static bool operator !=(DeviceIdiom left, DeviceIdiom right) => !left.Equals(right);
-        public override string ToString() => name;
+        public static DeviceIdiom Phone { get; } = new DeviceIdiom();
+        public static DeviceIdiom Tablet { get; } = new DeviceIdiom();
     }
 
     public static class DeviceInfo
