@@ -10,20 +10,17 @@ namespace Android.Gms.Ads
 {
     public class AdSize : Java.Lang.Object
     {
-        AdSize(int width, int height, string name) { Width = width; Height = height; Name = name; }
+        readonly string name;
+        AdSize(string name) { this.name = name; }
 
-        public int Width { get; }
-        public int Height { get; }
-        public string Name { get; }
+        public static AdSize Banner { get; } = new AdSize("BANNER");
+        public static AdSize LargeBanner { get; } = new AdSize("LARGE_BANNER");
+        public static AdSize MediumRectangle { get; } = new AdSize("MEDIUM_RECTANGLE");
+        public static AdSize FullBanner { get; } = new AdSize("FULL_BANNER");
+        public static AdSize Leaderboard { get; } = new AdSize("LEADERBOARD");
+        public static AdSize SmartBanner { get; } = new AdSize("SMART_BANNER");
 
-        public static AdSize Banner { get; } = new AdSize(320, 50, "BANNER");
-        public static AdSize LargeBanner { get; } = new AdSize(320, 100, "LARGE_BANNER");
-        public static AdSize MediumRectangle { get; } = new AdSize(300, 250, "MEDIUM_RECTANGLE");
-        public static AdSize FullBanner { get; } = new AdSize(468, 60, "FULL_BANNER");
-        public static AdSize Leaderboard { get; } = new AdSize(728, 90, "LEADERBOARD");
-        public static AdSize SmartBanner { get; } = new AdSize(-1, -2, "SMART_BANNER");
-
-        public override string ToString() => Name;
+        public override string ToString() => name;
     }
 
     public class AdRequest : Java.Lang.Object
@@ -40,7 +37,6 @@ namespace Android.Gms.Ads
         public virtual void OnAdLoaded() { }
         public virtual void OnAdFailedToLoad(int p0) { }
         public virtual void OnAdClosed() { }
-        public virtual void OnAdOpened() { }
     }
 
     public class AdView : Android.Views.ViewGroup

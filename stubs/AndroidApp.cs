@@ -150,7 +150,6 @@ namespace Android.App
 
     public class AlarmManager : Java.Lang.Object
     {
-        public const long IntervalFifteenMinutes = 15 * 60 * 1000L;
         public const long IntervalHour = 60 * 60 * 1000L;
         public const long IntervalHalfDay = 12 * IntervalHour;
         public const long IntervalDay = 24 * IntervalHour;

@@ -55,7 +55,6 @@ namespace Android.OS
         public void PutInt(string key, int value) => Values[key] = value;
         public string GetString(string key) => Values.TryGetValue(key, out var value) ? value as string : null;
         public int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out var value) && value is int i ? i : defaultValue;
-        public ICollection<string> KeySet() => Values.Keys;
     }
 
     public static class Environment
@@ -154,7 +153,7 @@ namespace Android.Content.Res
         static readonly Dictionary<string, string> ClassOfType = new Dictionary<string, string>
         {
             { "drawable", "Drawable" }, { "mipmap", "Mipmap" }, { "raw", "Raw" }, { "string", "String" },
-            { "layout", "Layout" }, { "id", "Id" }, { "xml", "Xml" }, { "color", "Color" }
+            { "layout", "Layout" }, { "id", "Id" }, { "xml", "Xml" }
         };
 
         /// <summary>The id of a named resource in the app's Resource classes; 0 where there is none.</summary>
@@ -202,7 +201,7 @@ namespace Android.Content.Res
 
 namespace Android.Content
 {
-    public enum ActivityFlags { NewTask = 0x10000000, ClearTop = 0x04000000 }
+    public enum ActivityFlags { NewTask = 0x10000000 }
 
     public class ActivityNotFoundException : Java.Lang.Throwable
     {
@@ -251,7 +250,6 @@ namespace Android.Content
         public string Action { get; private set; }
         public Android.Net.Uri Data { get; private set; }
         public ActivityFlags Flags { get; private set; }
-        public IList<string> Categories => categories;
         public Android.OS.Bundle Extras { get; private set; } = new Android.OS.Bundle();
 
         public Intent SetAction(string action) { Action = action; return this; }

@@ -243,8 +243,7 @@ namespace Android.Appwidget
         /// <summary>The user accepts: the widget is placed, its provider updated, then the callback sent.</summary>
         public bool RequestPinAppWidget(ComponentName provider, Android.OS.Bundle extras, PendingIntent successCallback)
         {
-            var type = PhoneState.FindComponent(provider.ClassName);
-            if (type == null) return false;
+            if (!PhoneState.Components.TryGetValue(provider.ClassName, out var type)) return false;
             var widget = new Widget { Id = nextId++, Provider = provider.ClassName };
             Widgets.Add(widget);
             PhoneState.Record("widget", "placed widget-" + widget.Id + " " + type.Name);

@@ -10,8 +10,7 @@ namespace Xamarin.Google.UserMesssagingPlatform
 {
     public class FormError : Java.Lang.Object
     {
-        public FormError(int errorCode, string message) { ErrorCode = errorCode; Message = message; }
-        public int ErrorCode { get; }
+        public FormError(string message) { Message = message; }
         public string Message { get; }
     }
 
@@ -103,7 +102,7 @@ namespace Xamarin.Google.UserMesssagingPlatform
             PhoneState.Post(() =>
             {
                 if (available) onSuccess.OnConsentFormLoadSuccess(new ConsentForm());
-                else onFailure.OnConsentFormLoadFailure(new FormError(3, "No available form can be built."));
+                else onFailure.OnConsentFormLoadFailure(new FormError("No available form can be built."));
             });
         }
 

@@ -12,14 +12,12 @@ namespace Xamarin.Essentials
 {
     public static class MainThread
     {
-        public static bool IsMainThread => true;
         public static void BeginInvokeOnMainThread(Action action) => PhoneState.Post(action);
     }
 
     public static class FileSystem
     {
         public static string AppDataDirectory => Folder("files");
-        public static string CacheDirectory => Folder("cache");
 
         static string Folder(string name)
         {
@@ -72,27 +70,13 @@ namespace Xamarin.Essentials
             if (Values.Remove(key)) Save();
         }
 
-        /// <summary>Forgets every value; with internalReset only the copy in memory (the file stays).</summary>
-        public static void Clear(bool internalReset = false)
-        {
-            if (internalReset)
-            {
-                loadedFrom = null;
-                return;
-            }
-            Values.Clear();
-            Save();
-        }
-
         public static string Get(string key, string defaultValue) => Get(key, defaultValue, t => t);
         public static bool Get(string key, bool defaultValue) => Get(key, defaultValue, bool.Parse);
         public static int Get(string key, int defaultValue) => Get(key, defaultValue, t => int.Parse(t, CultureInfo.InvariantCulture));
-        public static double Get(string key, double defaultValue) => Get(key, defaultValue, t => double.Parse(t, CultureInfo.InvariantCulture));
         public static DateTime Get(string key, DateTime defaultValue) => Get(key, defaultValue, t => DateTime.FromBinary(long.Parse(t, CultureInfo.InvariantCulture)));
 
         public static void Set(string key, bool value) => Store(key, value.ToString());
         public static void Set(string key, int value) => Store(key, value.ToString(CultureInfo.InvariantCulture));
-        public static void Set(string key, double value) => Store(key, value.ToString(CultureInfo.InvariantCulture));
         public static void Set(string key, DateTime value) => Store(key, value.ToBinary().ToString(CultureInfo.InvariantCulture));
 
         public static void Set(string key, string value)
@@ -104,21 +88,19 @@ namespace Xamarin.Essentials
 
     public struct DisplayInfo
     {
-        public DisplayInfo(double width, double height, double density)
+        public DisplayInfo(double width, double height)
         {
             Width = width;
             Height = height;
-            Density = density;
         }
 
         public double Width { get; }
         public double Height { get; }
-        public double Density { get; }
     }
 
     public static class DeviceDisplay
     {
-        public static DisplayInfo MainDisplayInfo => new DisplayInfo(1080, 1920, 2.625);
+        public static DisplayInfo MainDisplayInfo => new DisplayInfo(1080, 1920);
     }
 
     /// <summary>One instance per platform, so == compares them.</summary>

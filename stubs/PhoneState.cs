@@ -60,7 +60,6 @@ namespace Stubs
             AppWidgetManager = new Android.Appwidget.AppWidgetManager();
             ContentResolver = new Android.Content.ContentResolver();
             Android.App.Application.Context = null;
-            Xamarin.Essentials.Preferences.Clear(true);
             Android.Gms.Ads.MobileAds.Reset();
             Xamarin.Google.UserMesssagingPlatform.UserMessagingPlatform.Reset();
             Plugin.FirebasePushNotification.FirebasePushNotificationManager.Reset();
@@ -168,13 +167,6 @@ namespace Stubs
                 Interlocked.Decrement(ref pendingOperations);
                 lock (mainThread) Monitor.PulseAll(mainThread);
             }
-        }
-
-        /// <summary>Finds the installed type of a component by its Java name or its class name.</summary>
-        public static Type FindComponent(string name)
-        {
-            if (Components.TryGetValue(name, out var type)) return type;
-            return Components.Values.FirstOrDefault(t => t.Name == name || t.FullName == name);
         }
     }
 }
