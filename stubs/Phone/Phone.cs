@@ -245,7 +245,10 @@ namespace PhoneHost
             {
                 case "launch": Launch(); return "";
                 case "boot": Boot(); return "";
-                case "set" when args.Count == 2: Set(args[0], args[1]); return args[0] + " = " + typeof(AppSettings).GetProperty(args[0]).GetValue(null);
+                case "set" when args.Count == 2:
+                    Set(args[0], args[1]);
+                    var value = typeof(AppSettings).GetProperty(args[0]).GetValue(null);
+                    return args[0] + " = " + (value is IEnumerable<string> list ? string.Join(",", list) : value);
                 case "alarms": return Alarms();
                 case "fire" when args.Count == 1: return Fire(args[0]) ? "" : "no alarm armed for " + args[0];
                 case "push":
