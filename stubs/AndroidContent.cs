@@ -59,7 +59,8 @@ namespace Android.OS
 
     public static class Environment
     {
-        public static bool IsExternalStorageEmulated => true;
+        /// <summary>True on most phones; a test may set a phone whose external storage is a real card.</summary>
+        public static bool IsExternalStorageEmulated { get; set; } = true;
 
         public static Java.IO.File ExternalStorageDirectory
         {

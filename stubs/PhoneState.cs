@@ -59,6 +59,7 @@ namespace Stubs
             AlarmManager = new Android.App.AlarmManager();
             AppWidgetManager = new Android.Appwidget.AppWidgetManager();
             ContentResolver = new Android.Content.ContentResolver();
+            Android.OS.Environment.IsExternalStorageEmulated = true;
             Android.App.Application.Context = null;
             Android.Gms.Ads.MobileAds.Reset();
             Xamarin.Google.UserMesssagingPlatform.UserMessagingPlatform.Reset();

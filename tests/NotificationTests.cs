@@ -46,6 +46,12 @@ namespace Tests
             Assert.Equal(640, picture.Picture.Width);
             Assert.True(NotificationAppService.GetNotificationDelivered("Fireworks Return"));
             Assert.Single(Events("notification"));
+
+            // A title key with no string resource keeps the plain title.
+            var payload = Payload("Ice Show");
+            payload["title_loc_key"] = "no_such_string";
+            Phone.Push(payload);
+            Assert.Equal("Ice Show", Posted("").Title);
         }
 
         [Fact]
@@ -141,6 +147,11 @@ namespace Tests
             helper.DebugBuildAndSendNotificationDependency("CountdownEnded");
             helper.DebugBuildAndSendNotificationDependency("Ice Show");
             Assert.NotNull(Posted("ThirtyDaysLeft"));
+            helper.DebugBuildAndSendNotificationDependency("NoSuchReminder");
+            // A second reminder of the same type opens the app for itself, not for the first.
+            helper.DebugBuildAndSendNotificationDependency("OneWeekLeft");
+            Assert.True(Phone.Tap("OneWeekLeft"));
+            Assert.Contains("renderNotificationName=OneWeekLeft", Events("activity").Last());
 
             helper.ResetNotificationsDependency();
             Assert.False(NotificationAppService.GetNotificationDelivered("ThirtyDaysLeft"));

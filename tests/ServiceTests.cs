@@ -37,6 +37,9 @@ namespace Tests
 
             Assert.Equal((800, 600), Size(media.ResizeImage(Jpeg(4000, 3000), 800, 800)));
             Assert.Equal((400, 200), Size(media.ResizeBitmapKeepAspect(Jpeg(1000, 500), 400, 400)));
+            // A side within its limit does not keep the other side from shrinking to fit.
+            Assert.Equal((241, 200), Size(media.ResizeBitmapKeepAspect(Jpeg(300, 250), 400, 200)));
+            Assert.Equal((200, 241), Size(media.ResizeBitmapKeepAspect(Jpeg(250, 300), 200, 400)));
 
             var path = System.IO.Path.Combine(DataDirectory, "big.jpg");
             File.WriteAllBytes(path, Jpeg(4000, 3000));
@@ -58,16 +61,26 @@ namespace Tests
             Assert.Equal((fitWidth, fitHeight), (fitted.Width, fitted.Height));
         }
 
+        /// <summary>A stream that hands out one byte a read, as a network stream may.</summary>
+        sealed class TrickleStream : MemoryStream
+        {
+            public TrickleStream(byte[] data) : base(data) { }
+            public override int Read(byte[] buffer, int offset, int count) => base.Read(buffer, offset, Math.Min(count, 1));
+        }
+
         [Fact]
         public void PicturesAreSavedUnderTheAppDataFolder()
         {
-            var first = DependencyService.Get<IFileService>().SavePicture("a.png", new MemoryStream(new byte[] { 1, 2, 3 }));
-            var second = DependencyService.Get<ISave>().SavePicture("b.png", new MemoryStream(new byte[] { 4, 5 }), "emoji");
+            var first = DependencyService.Get<IFileService>().SavePicture("a.png", new TrickleStream(new byte[] { 1, 2, 3 }));
+            var second = DependencyService.Get<ISave>().SavePicture("b.png", new TrickleStream(new byte[] { 4, 5 }), "emoji");
 
             Assert.Equal(System.IO.Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "temp", "a.png"), first);
             Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(first));
             Assert.Equal(System.IO.Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "emoji", "b.png"), second);
             Assert.Equal(new byte[] { 4, 5 }, File.ReadAllBytes(second));
+            // A shorter picture replaces a longer one whole.
+            DependencyService.Get<ISave>().SavePicture("b.png", new MemoryStream(new byte[] { 6 }), "emoji");
+            Assert.Equal(new byte[] { 6 }, File.ReadAllBytes(second));
         }
 
         [Fact]
@@ -83,6 +96,9 @@ namespace Tests
             Assert.Equal(pdf.ToArray(), File.ReadAllBytes(PdfSettings.PackingListPdfFilePath));
             Assert.EndsWith("/sdcard/Syncfusion/SavedDocument.pdf", document);
             Assert.Equal(pdf.ToArray(), File.ReadAllBytes(document));
+
+            Android.OS.Environment.IsExternalStorageEmulated = false;
+            Assert.Equal(System.IO.Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "Syncfusion", "SavedDocument.pdf"), save.Save(pdf));
         }
 
         [Fact]
@@ -117,7 +133,7 @@ namespace Tests
             using var server = new LocalServer();
             server.Files["/hello"] = System.Text.Encoding.UTF8.GetBytes("hello");
 
-            Assert.Equal("file:////android_asset/", DependencyService.Get<IBaseUrl>().Get());
+            Assert.Equal("file:///android_asset/index.html", new Uri(new Uri(DependencyService.Get<IBaseUrl>().Get()), "index.html").AbsoluteUri);
             using var client = new HttpClient(DependencyService.Get<IMyOwnNetService>().GetHttpClientHandler());
             Assert.Equal("hello", await client.GetStringAsync(server.Url + "hello"));
         }
@@ -151,12 +167,17 @@ namespace Tests
         [Fact]
         public void LiveInterstitialsTryHighMediumAndAllThenReportOnce()
         {
-            Phone.Run(() => DependencyService.Get<IInterstitialAd>().InitializeInterstitialAd(AdRewardedTypeEnum.InterstitialAdInAppTrivia));
-            Phone.Run(() => new InterstitialAdRenderer().InitializeInterstitialAd(AdRewardedTypeEnum.InterstitialAd));
+            var trivia = DependencyService.Get<IInterstitialAd>();
+            var plain = new InterstitialAdRenderer();
+            Phone.Run(() => trivia.InitializeInterstitialAd(AdRewardedTypeEnum.InterstitialAdInAppTrivia));
+            Phone.Run(() => plain.InitializeInterstitialAd(AdRewardedTypeEnum.InterstitialAd));
 
             Assert.Equal(new[] { "TRIVIA_INTERSTITIAL_HIGH", "TRIVIA_INTERSTITIAL_MEDIUM", "TRIVIA_INTERSTITIAL_ALL", "INTERSTITIAL_HIGH", "INTERSTITIAL_MEDIUM", "INTERSTITIAL_ALL" },
                          Events("ads").Where(e => e.Contains("INTERSTITIAL")).Select(e => e.Split(' ')[2][5..^11]));
             Assert.Equal(2, FailedEvents());
+            // With nothing loaded, a show is false at once.
+            Assert.False(trivia.StartInterstitialAd().Result);
+            Assert.False(plain.StartInterstitialAd().Result);
         }
 
         [Fact]
@@ -177,13 +198,18 @@ namespace Tests
         [Fact]
         public void LiveRewardedVideosRetryInTheTriviaHeadAndReportAtOnceInThePlainOne()
         {
-            Phone.Run(() => DependencyService.Get<IRewardedAd>().InitializeRewardVideo(AdRewardedTypeEnum.FreeCoinsInAppTrivia));
+            var trivia = DependencyService.Get<IRewardedAd>();
+            var plain = new RewardedAdRenderer();
+            Phone.Run(() => trivia.InitializeRewardVideo(AdRewardedTypeEnum.FreeCoinsInAppTrivia));
             Assert.Equal(3, Events("ads").Count(e => e.Contains("YOUR_TRIVIA_FREE_COINS_REWARDED_AD_UNIT_ID failed")));
             Assert.Equal(1, FailedEvents());
 
-            Phone.Run(() => new RewardedAdRenderer().InitializeRewardVideo(AdRewardedTypeEnum.Standard));
+            Phone.Run(() => plain.InitializeRewardVideo(AdRewardedTypeEnum.Standard));
             Assert.Single(Events("ads"), e => e.Contains("YOUR_STANDARD_REWARDED_AD_UNIT_ID failed"));
             Assert.Equal(2, FailedEvents());
+            // With nothing loaded, a show is false at once.
+            Assert.False(trivia.StartRewardedVideoAd().Result);
+            Assert.False(plain.StartRewardedVideoAd().Result);
         }
     }
 }

@@ -89,6 +89,13 @@ namespace Tests
             Assert.DoesNotContain("Parade News", RssService.ViewedBlogTitles);
 
             Assert.True(Phone.Fire("AlarmNotificationServiceReceiver"));
+            // A second post in the tray opens the app for itself, not for the first.
+            post.NameId = post.MessageTitle = "Ice Show";
+            NotificationAppService.CreateBlogNotification(post);
+            Assert.True(Phone.Fire("AlarmNotificationServiceReceiver"));
+            Assert.True(Phone.Tap("Ice Show"));
+            Assert.Equal(new[] { "Ice Show" }, RssService.ViewedBlogTitles);
+
             Assert.True(Phone.Tap("Parade News", "More Info"));
 
             Assert.Contains("Parade News", RssService.ViewedBlogTitles);

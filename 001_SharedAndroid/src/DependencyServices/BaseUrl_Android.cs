@@ -11,7 +11,7 @@ namespace SharedAndroid.DependencyServices
         /// </summary>
         public string Get()
         {
-            return "file:////android_asset/";
+            return "file:///android_asset/";
         }
     }
 }

@@ -23,7 +23,13 @@ namespace SharedAndroid.DependencyServices
 
             using (var fileStream = new FileStream(localPath, FileMode.Create))
             {
-                using (data) data.Read(imageData, 0, (int)data.Length);
+                using (data)
+                {
+                    // A Read may return fewer bytes than asked, so it is repeated until the array
+                    // is full or the stream ends.
+                    int read = 0, count;
+                    while (read < imageData.Length && (count = data.Read(imageData, read, imageData.Length - read)) > 0) read += count;
+                }
 
                 var length = imageData.Length;
                 fileStream.Write(imageData, 0, length);

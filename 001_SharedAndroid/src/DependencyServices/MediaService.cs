@@ -42,12 +42,14 @@ namespace SharedAndroid.DependencyServices
                 newHeight = originalHeight / ratio;
             }
 
-            originalImage = Bitmap.CreateScaledBitmap(originalImage, (int)newWidth, (int)newHeight, true);
+            var scaledImage = Bitmap.CreateScaledBitmap(originalImage, (int)newWidth, (int)newHeight, true);
+            // The decoded bitmap is recycled as soon as it is scaled, unless scaling handed it back.
+            if (scaledImage != originalImage) originalImage.Recycle();
+            originalImage = scaledImage;
 
             using (var memStream = new MemoryStream())
             {
                 originalImage.Compress(Bitmap.CompressFormat.Jpeg, 100, memStream);
-                // Only the scaled bitmap is recycled, after compressing.
                 originalImage.Recycle();
                 return memStream.ToArray();
             }
@@ -80,7 +82,7 @@ namespace SharedAndroid.DependencyServices
                     CheckForHeightAdjustmentAfterWidthIsEqual(ref finalWidth, ref finalHeight, maxWidth, maxHeight, ratioBitmap, originalWidth,
                         originalHeight);
                 }
-                else if (originalWidth > maxWidth)
+                else if (originalWidth > maxWidth || originalHeight > maxHeight)
                 {
                     ShrinkLandscapeUntilBothFit(ref finalWidth, ref finalHeight, maxWidth, maxHeight, ratioBitmap, originalWidth,
                         originalHeight);
@@ -100,7 +102,7 @@ namespace SharedAndroid.DependencyServices
                     CheckForWidthAdjustmentAfterHeightIsEqual(ref finalWidth, ref finalHeight, maxWidth, maxHeight, ratioBitmap, originalWidth,
                         originalHeight);
                 }
-                else if (originalHeight > maxHeight)
+                else if (originalHeight > maxHeight || originalWidth > maxWidth)
                 {
                     ShrinkPortraitUntilBothFit(ref finalWidth, ref finalHeight, maxWidth, maxHeight, ratioBitmap, originalWidth,
                         originalHeight);
@@ -124,8 +126,9 @@ namespace SharedAndroid.DependencyServices
                 InPurgeable = true
             };
 
-            var image = BitmapFactory.DecodeByteArray(imageData, 0, imageData.Length, option);
-            image = ResizeBitmapKeepAspect(image, maxWidth, maxHeight);
+            var decodedImage = BitmapFactory.DecodeByteArray(imageData, 0, imageData.Length, option);
+            var image = ResizeBitmapKeepAspect(decodedImage, maxWidth, maxHeight);
+            if (image != decodedImage) decodedImage.Recycle();
             using var memStream = new MemoryStream();
             image.Compress(Bitmap.CompressFormat.Jpeg, 100, memStream);
             image.Recycle();

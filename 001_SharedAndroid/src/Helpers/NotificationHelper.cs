@@ -52,10 +52,9 @@ namespace SharedAndroid.Helpers
 
         public static void DebugBuildAndSendNotification(string nameId)
         {
-            // FirstOrDefault yields null when no notification has this NameId, and
-            // BuildAndSendNotification then fails on its first member access.
+            // A NameId that no notification has sends nothing.
             var nameIdNotification = NotificationAppService.GetNotificationList().Where(n => n.NameId == nameId).FirstOrDefault();
-            BuildAndSendNotification(nameIdNotification);
+            if (nameIdNotification != null) BuildAndSendNotification(nameIdNotification);
         }
 
         /// <summary>
@@ -96,13 +95,16 @@ namespace SharedAndroid.Helpers
             resultIntent.PutExtra("renderNotificationName", notification.NameId);
             resultIntent.PutExtra("NotificationTag", notification.NameId);
             resultIntent.PutExtra("NotificationId", notificationId);
+            // Intent.filterEquals ignores extras, so the NameId as category keeps two notifications
+            // of the same type from sharing the first one's PendingIntent and extras.
+            resultIntent.AddCategory(notification.NameId);
 
             TaskStackBuilder stackBuilder = TaskStackBuilder.Create(Application.Context);
             stackBuilder.AddNextIntent(resultIntent);
             PendingIntentFlags flags = PendingIntentFlags.Immutable | PendingIntentFlags.OneShot;
-            // Using the notification id as request code gives each notification type its own
-            // PendingIntent. Because of OneShot, the tap and the More Info action share an intent
-            // that fires only once.
+            // The request code is the notification id, and the category above gives each
+            // notification its own PendingIntent. Because of OneShot, the tap and the More Info
+            // action share an intent that fires only once.
             PendingIntent resultPendingIntent = stackBuilder.GetPendingIntent(notificationId, flags);
 
             builder.SetContentIntent(resultPendingIntent);
@@ -213,12 +215,14 @@ namespace SharedAndroid.Helpers
             resultIntent.PutExtra("renderNotificationName", blogNotification.NameId);
             resultIntent.PutExtra("NotificationTag", blogNotification.NameId);
             resultIntent.PutExtra("NotificationId", notificationId);
+            resultIntent.AddCategory(blogNotification.NameId);
 
             TaskStackBuilder stackBuilder = TaskStackBuilder.Create(Application.Context);
             stackBuilder.AddNextIntent(resultIntent);
             PendingIntentFlags flags = PendingIntentFlags.Immutable | PendingIntentFlags.OneShot;
             // All blog posts share one notification type, so they share this request code and id.
-            // The NameId tag still keeps separate posts apart in the tray.
+            // The NameId tag keeps separate posts apart in the tray, and the NameId category gives
+            // each its own PendingIntent.
             PendingIntent resultPendingIntent = stackBuilder.GetPendingIntent(notificationId, flags);
 
             builder.SetContentIntent(resultPendingIntent);

@@ -89,15 +89,16 @@ namespace SharedAndroid.Helpers
 
 
             byte[] bArray = new byte[data.Length];
-            // OpenOrCreate does not truncate. If the new data is shorter than an existing file,
-            // the old trailing bytes remain after it.
-            using (FileStream fs = new FileStream(filePath, FileMode.OpenOrCreate))
+            // Create truncates an existing file, so no old trailing bytes remain after the new data.
+            using (FileStream fs = new FileStream(filePath, FileMode.Create))
             {
                 using (data)
                 {
-                    // The data stream needs a known Length and is disposed here. A single Read can
-                    // return fewer bytes than asked, leaving zeros in the rest of the array.
-                    data.Read(bArray, 0, (int)data.Length);
+                    // The data stream needs a known Length and is disposed here. A Read may return
+                    // fewer bytes than asked, so it is repeated until the array is full or the
+                    // stream ends.
+                    int read = 0, count;
+                    while (read < bArray.Length && (count = data.Read(bArray, read, bArray.Length - read)) > 0) read += count;
                 }
 
                 int length = bArray.Length;
@@ -109,12 +110,12 @@ namespace SharedAndroid.Helpers
 
         public string Save(MemoryStream stream)
         {
-            string path = null;
+            // With storage that is not emulated, the folder below is made in the app data
+            // directory, as SavePdf does.
+            string path = Xamarin.Essentials.FileSystem.AppDataDirectory;
             string fileName = "SavedDocument.pdf";
             if (Android.OS.Environment.IsExternalStorageEmulated)
             {
-                // With storage that is not emulated, path stays null and the folder below becomes
-                // "/Syncfusion".
                 path = Android.OS.Environment.ExternalStorageDirectory.ToString();
             }
 

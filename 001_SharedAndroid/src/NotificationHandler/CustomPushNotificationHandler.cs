@@ -562,6 +562,11 @@ namespace SharedAndroid.NotificationHandler
                     // A format mismatch yields null, and the text already set is kept.
                     return null;
                 }
+                catch (Android.Content.Res.Resources.NotFoundException)
+                {
+                    // So does a name with no string resource.
+                    return null;
+                }
             }
 
             if (parameters.TryGetValue("title_loc_key", out var titleLocKeyValue))

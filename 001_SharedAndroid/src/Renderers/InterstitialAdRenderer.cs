@@ -25,8 +25,8 @@ namespace SharedAndroid.Renderers
     {
         IRewardedVideoAd rewardedVideoAd;
         /// <summary>
-        /// A new source is made for each show. It is completed once, either at close or after the
-        /// last fallback load fails.
+        /// A new source is made for each call to show. It is completed once: at once when no ad is
+        /// loaded, at close, or after the last fallback load fails.
         /// </summary>
         TaskCompletionSource<bool> tcs;
         AdRewardedTypeEnum currentInterstitialAdType = AdRewardedTypeEnum.InterstitialAd;
@@ -118,10 +118,16 @@ namespace SharedAndroid.Renderers
             earnedReward = false;
             // The reward flag is cleared above so that a reward from an earlier view is not
             // counted for this show.
+            // Each call gets its own source. With no ad loaded nothing is shown, and the result is
+            // false at once.
+            tcs = new TaskCompletionSource<bool>();
             if (rewardedVideoAd.IsLoaded)
             {
-                tcs = new TaskCompletionSource<bool>();
                 rewardedVideoAd.Show();
+            }
+            else
+            {
+                tcs.SetResult(false);
             }
             return tcs.Task;
         }

@@ -105,10 +105,16 @@ namespace SharedAndroid.Renderers
             earnedReward = false;
             // The reward flag is cleared above, so only a reward from this show can make the
             // result true.
+            // Each call gets its own source. With no ad loaded nothing is shown, and the result is
+            // false at once.
+            tcs = new TaskCompletionSource<bool>();
             if (rewardedVideoAd.IsLoaded)
             {
-                tcs = new TaskCompletionSource<bool>();
                 rewardedVideoAd.Show();
+            }
+            else
+            {
+                tcs.SetResult(false);
             }
             return tcs.Task;
         }

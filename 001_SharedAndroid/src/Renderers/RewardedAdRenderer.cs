@@ -81,10 +81,16 @@ namespace SharedAndroid.Renderers
             // The flag is cleared for each show, so a reward from an earlier view cannot make this
             // result true.
             earnedReward = false;
+            // Each call gets its own source. With no ad loaded nothing is shown, and the result is
+            // false at once.
+            tcs = new TaskCompletionSource<bool>();
             if (rewardedVideoAd.IsLoaded)
             {
-                tcs = new TaskCompletionSource<bool>();
                 rewardedVideoAd.Show();
+            }
+            else
+            {
+                tcs.SetResult(false);
             }
             return tcs.Task;
         }

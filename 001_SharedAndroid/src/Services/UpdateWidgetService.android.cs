@@ -132,7 +132,7 @@ namespace SharedAndroid.Services
                           extra data with what is in this new Intent.)
                     */
                     pendingIntent = PendingIntent.GetBroadcast(Android.App.Application.Context,
-                                                               0,
+                                                               appWidgetIdsVertical[i],
                                                                intent,
                                                                PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
 
@@ -205,7 +205,7 @@ namespace SharedAndroid.Services
                           extra data with what is in this new Intent.)
                     */
                     pendingIntent = PendingIntent.GetBroadcast(Android.App.Application.Context,
-                                                               0,
+                                                               appWidgetIdsHorizontal[i],
                                                                intent,
                                                                PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
 
